@@ -69,8 +69,7 @@ namespace ZalmeVik
                     }
                     else if (button != null)
                     {
-                        uint nHelpTopic = button.Id;
-                        bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(nHelpTopic);
+                        bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(button.Id);
                     }
                     // Focus is only moved back when the help command reports success and the host
                     // window handle is known.

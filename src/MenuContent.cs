@@ -161,8 +161,8 @@ namespace ZalmeVik
 				FillDocuments(mMenuContent, 10);
 
 			appMenu.MenuContent = mbShowDefaultMenuContent ? mDefaultMenuContent : mMenuContent;
-			appMenu.OptionsButton.Text = (string)Module.AirSynStrings["ApplicationMenuOptionsButtonText"];
-			string tmpString = string.Format((string)Module.AirSynStrings["ApplicationMenuExitButtonText"], Module.HostApplicationNameShort);
+			appMenu.OptionsButton.Text = (string)Module.EldeVioStrings["ApplicationMenuOptionsButtonText"];
+			string tmpString = string.Format((string)Module.EldeVioStrings["ApplicationMenuExitButtonText"], Module.HostApplicationNameShort);
 			appMenu.ExitButton.Text = tmpString;
 
 			appMenu.IsSearchEnabled = mbIsSearchEnabled;
@@ -198,7 +198,7 @@ namespace ZalmeVik
 
 			if (UseCustomSearchTemplate)
 			{
-				appMenu.SearchResultItemTemplate = Module.Resources["AirSynSearchResultItemTemplate"] as System.Windows.DataTemplate;
+				appMenu.SearchResultItemTemplate = AirSynManager.Resources["AirSynSearchResultItemTemplate"] as System.Windows.DataTemplate;
 			}
 			else
 			{
@@ -364,8 +364,8 @@ namespace ZalmeVik
 						recentProject.CurrentlyOpenBy = Module.HostApplicationServices.GetLockInfo(str);
 						recentProject.PropertyChanged += new PropertyChangedEventHandler(DocumentItem_PropertyChanged);
 
-						recentProject.Image = AirSynUtil.GetFileImage(str, false);
-						recentProject.LargeImage = AirSynUtil.GetFileImage(str, true);
+						recentProject.Image = EldeVioUtil.GetFileImage(str, false);
+						recentProject.LargeImage = EldeVioUtil.GetFileImage(str, true);
 						// The command id array holds ten entries, so maxCount must not exceed 10
 						// or this index runs past the end.
 						recentProject.Id = mRecentProjectCommandIds[recentProjectCounter - 1];
@@ -543,10 +543,10 @@ namespace ZalmeVik
 				// shareable across threads.
 				if (PreviewImage == null)
 				{
-					if (AirSynUtil.IsImageFile(FullName))
+					if (EldeVioUtil.IsImageFile(FullName))
 						PreviewImage = new BitmapImage(new Uri(FullName));
 					else
-						PreviewImage = AirSynUtil.GetPreview(FullName, 256);
+						PreviewImage = EldeVioUtil.GetPreview(FullName, 256);
 					
 					if (PreviewImage != null && PreviewImage.CanFreeze)
 						PreviewImage.Freeze();
@@ -603,10 +603,10 @@ namespace ZalmeVik
 			{
 				if (PreviewImage == null)
 				{
-					if (AirSynUtil.IsImageFile(FullName))
+					if (EldeVioUtil.IsImageFile(FullName))
 						PreviewImage = new BitmapImage(new Uri(FullName));
 					else
-						PreviewImage = AirSynUtil.GetOpenDocumentPreview(mOpenDocumentIndex, 256);
+						PreviewImage = EldeVioUtil.GetOpenDocumentPreview(mOpenDocumentIndex, 256);
 
 					if (PreviewImage != null && PreviewImage.CanFreeze)
 						PreviewImage.Freeze();

@@ -114,9 +114,9 @@ namespace ZalmeVik
 			Autodesk.Windows.ComponentManager.HostService = new ComponentHostService();
 
 			// Configure the location of the AdditionalToolTips file
-			if (!string.IsNullOrEmpty(AirSynUtil.SupportDirectory))
+			if (!string.IsNullOrEmpty(EldeVioUtil.SupportDirectory))
 			{
-				string additionalToolTipsFile = System.IO.Path.Combine(AirSynUtil.SupportDirectory, "AdditionalToolTips.xml");
+				string additionalToolTipsFile = System.IO.Path.Combine(EldeVioUtil.SupportDirectory, "AdditionalToolTips.xml");
 				if (System.IO.File.Exists(additionalToolTipsFile))
 					Autodesk.Windows.ComponentManager.ToolTipSettings.ContentSources.Add(new System.Uri(additionalToolTipsFile, System.UriKind.Absolute));
 			}
@@ -280,7 +280,7 @@ namespace ZalmeVik
 				toolTip.Title = "Dynamic ToolTip";
 				toolTip.Content = "This tooltip is a sample of RibbonToolTip dynamically created in code in ComponentManager.ToolTipOpened event handler.";
 
-				string imgPath = System.IO.Path.Combine(AirSynUtil.SupportDirectory, @"ToolTip\Images\tooltips-rectangle_01.gif");
+				string imgPath = System.IO.Path.Combine(EldeVioUtil.SupportDirectory, @"ToolTip\Images\tooltips-rectangle_01.gif");
 				if (System.IO.File.Exists(imgPath))
 				{
 					toolTip.Image = new System.Windows.Media.Imaging.BitmapImage(new Uri(imgPath));
@@ -297,7 +297,7 @@ namespace ZalmeVik
 			else if (ea.Item.Id.Equals("Id_DynamicUriToolTip") && ea.IsFirstTime)
 			{
 				// On the fly tooltip creation using a UriKey. In this case, we are using the additionaltooltips.xml
-				string filename = System.IO.Path.Combine(AirSynUtil.SupportDirectory, "AdditionalToolTips.xml");
+				string filename = System.IO.Path.Combine(EldeVioUtil.SupportDirectory, "AdditionalToolTips.xml");
 				ea.Item.ToolTip = new Autodesk.Windows.UriKey(new System.Uri(filename, System.UriKind.Absolute), "DynamicToolTipUsingUriKey");
 				// Resolves the UriKey into a RibbonToolTip now, so the cast below can find it and
 				// set the shortcut.
@@ -332,7 +332,7 @@ namespace ZalmeVik
 			var tt = aItem.ToolTip as RibbonToolTip;
 			if (tt != null)
 			{
-				tt.Content = AirSynUtil.GetMacroTooltip(aItem.Id);
+				tt.Content = EldeVioUtil.GetMacroTooltip(aItem.Id);
 			}
 		}
 

@@ -70,7 +70,7 @@ namespace ZalmeVik
             this.SetCustomizedRibbonVisibility(1);
             this.mCustomFileType = 0;
 
-            ZalmeVikCustomPersist.mAirSynControl = this;
+            ZalmeVikCustomPersist.mEldeVioControl = this;
         }
 
         private void ZalmeVikControl_Loaded(object sender, RoutedEventArgs e)
@@ -294,7 +294,7 @@ namespace ZalmeVik
 
         public void Snoop()
         {
-            AirSynUtil.Snoop(this);
+            EldeVioUtil.Snoop(this);
         }
 
         public RibbonItemCollection FindItems(string id)
@@ -533,9 +533,9 @@ namespace ZalmeVik
                 int fileType = this.GetCompanyCustomFileType();
                 string strFileName = null;
 
-                string strLocalFileNotExist = Module.AirSynStrings["CustomRibbon_LocalFileNotExist"] as string;
-                string strCompanyFileNotExist = Module.AirSynStrings["CustomRibbon_CompanyFileNotExist"] as string;
-                string warning = Module.AirSynStrings["CustomRibbon_StringWarning"] as string;
+                string strLocalFileNotExist = Module.EldeVioStrings["CustomRibbon_LocalFileNotExist"] as string;
+                string strCompanyFileNotExist = Module.EldeVioStrings["CustomRibbon_CompanyFileNotExist"] as string;
+                string warning = Module.EldeVioStrings["CustomRibbon_StringWarning"] as string;
                 string str = null;
 
                 // Type 1 means the company customisation folder. If no matching file is found
@@ -740,7 +740,7 @@ namespace ZalmeVik
             }
 
             RibbonTabCollection tabs = null;
-            object adviserRibbon = null;
+            object adviserRibbon = xaml;
             // Keys are tried in a fixed order and the first non-null entry wins, so a dictionary
             // holding both a ribbon and a contextual key yields the ribbon.
             if (xaml is ResourceDictionary)
@@ -1049,7 +1049,7 @@ namespace ZalmeVik
                 }
                 else
                 {
-                    doc.LoadXml(AirSynUtil.ReadXmlResource(aStateFile, ""));
+                    doc.LoadXml(EldeVioUtil.ReadXmlResource(aStateFile, ""));
                 }
 
                 XmlNodeList list = doc.SelectNodes("/RibbonState/" + aState + "/Tabs/Tab");
@@ -1415,25 +1415,25 @@ namespace ZalmeVik
                 }
             }
 
-            MenuItem m = AirSynUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "NormalAppearance");
+            MenuItem m = EldeVioUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "NormalAppearance");
             if (m != null)
             {
                 m.IsChecked = this.mRibbonAppearance == ZalmeVikAppearance.Normal;
             }
 
-            m = AirSynUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "TextOffAppearance");
+            m = EldeVioUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "TextOffAppearance");
             if (m != null)
             {
                 m.IsChecked = this.mRibbonAppearance == ZalmeVikAppearance.TextOff;
             }
 
-            m = AirSynUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "SmallAppearance");
+            m = EldeVioUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "SmallAppearance");
             if (m != null)
             {
                 m.IsChecked = this.mRibbonAppearance == ZalmeVikAppearance.Small;
             }
 
-            m = AirSynUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "CompactAppearance");
+            m = EldeVioUtil.FindMenuItemByTag(this.mRibbonAppearanceMenu, "CompactAppearance");
             if (m != null)
             {
                 m.IsChecked = this.mRibbonAppearance == ZalmeVikAppearance.Compact;
@@ -1452,25 +1452,25 @@ namespace ZalmeVik
             }
 
             RibbonDock ribbonLocation = Module.HostApplicationServices.RibbonLocation;
-            MenuItem m = AirSynUtil.FindMenuItemByTag(this.mLocationMenu, "DockTop");
+            MenuItem m = EldeVioUtil.FindMenuItemByTag(this.mLocationMenu, "DockTop");
             if (m != null)
             {
                 m.IsChecked = ribbonLocation == RibbonDock.Top;
             }
 
-            m = AirSynUtil.FindMenuItemByTag(this.mLocationMenu, "DockLeft");
+            m = EldeVioUtil.FindMenuItemByTag(this.mLocationMenu, "DockLeft");
             if (m != null)
             {
                 m.IsChecked = ribbonLocation == RibbonDock.Left;
             }
 
-            m = AirSynUtil.FindMenuItemByTag(this.mLocationMenu, "DockRight");
+            m = EldeVioUtil.FindMenuItemByTag(this.mLocationMenu, "DockRight");
             if (m != null)
             {
                 m.IsChecked = ribbonLocation == RibbonDock.Right;
             }
 
-            m = AirSynUtil.FindMenuItemByTag(this.mLocationMenu, "Floating");
+            m = EldeVioUtil.FindMenuItemByTag(this.mLocationMenu, "Floating");
             if (m != null)
             {
                 m.IsChecked = ribbonLocation == RibbonDock.Floating;
@@ -1799,12 +1799,12 @@ namespace ZalmeVik
 
         public static void SetLocationForDLLs(string relativeLocation)
         {
-            AirSynUtil.OptionalRelativePath = relativeLocation;
+            EldeVioUtil.OptionalRelativePath = relativeLocation;
         }
 
         public static string GetAirSynString(string name)
         {
-            return Module.AirSynStrings[name] as string;
+            return Module.EldeVioStrings[name] as string;
         }
 
         private void RibbonAppearanceMenuItem_Click(object sender, RoutedEventArgs e)
@@ -1855,7 +1855,7 @@ namespace ZalmeVik
             }
             else if (tag == "ResetRibbon")
             {
-                if (MessageBox.Show(Module.AirSynStrings["ResetRibbon1"]?.ToString() + "\n" + Module.AirSynStrings["ResetRibbon2"]?.ToString(), Module.HostApplicationName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                if (MessageBox.Show(Module.EldeVioStrings["ResetRibbon1"]?.ToString() + "\n" + Module.EldeVioStrings["ResetRibbon2"]?.ToString(), Module.HostApplicationName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
                     id = this.ActiveTab.Id;
                     // reset keeps each tab's visibility and drops QAT items that are not standard
@@ -2011,7 +2011,7 @@ namespace ZalmeVik
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
-            AirSynUtil.ShowMessage(string.Format("Garbage collection is completed successfully."), "Garbage Collector");
+            EldeVioUtil.ShowMessage(string.Format("Garbage collection is completed successfully."), "Garbage Collector");
         }
 
         #region IRibbonControlHostWindow Members
@@ -2207,7 +2207,7 @@ namespace ZalmeVik
                         // if the element is supposed to be hidden, this is used for the
                         // view direction now.
                         // Get items selection from HostApplicationServices
-                        string id = AirSynUtil.SanitizeUILabel(Module.HostApplicationServices.GetSelectedItem(aItem.Id));
+                        string id = EldeVioUtil.SanitizeUILabel(Module.HostApplicationServices.GetSelectedItem(aItem.Id));
 
                         if (!string.IsNullOrEmpty(id))
                         {
@@ -2215,7 +2215,7 @@ namespace ZalmeVik
                             // Check if the current item matches the item that is selected
                             if (listButton.Current != null)
                             {
-                                current = AirSynUtil.SanitizeUILabel(listButton.Current.Text);
+                                current = EldeVioUtil.SanitizeUILabel(listButton.Current.Text);
                             }
 
                             if (listButton.Current == null || current != id)
@@ -2228,7 +2228,7 @@ namespace ZalmeVik
                                 {
                                     if (item != null && !string.IsNullOrEmpty(item.Text))
                                     {
-                                        current = AirSynUtil.SanitizeUILabel(item.Text);
+                                        current = EldeVioUtil.SanitizeUILabel(item.Text);
                                         // Compared in upper case so the selection text from the
                                         // host matches regardless of case.
                                         if (current.ToUpper().Equals(id.ToUpper()))
@@ -2373,8 +2373,8 @@ namespace ZalmeVik
 
                     // mesh split grabib button driven by the follow combo selection, and
                     // interupts the required follow selection
-                    string current = AirSynUtil.SanitizeUILabel(aItem.Text);
-                    string id = AirSynUtil.SanitizeUILabel(Module.HostApplicationServices.GetSelectedItem(aItem.Id));
+                    string current = EldeVioUtil.SanitizeUILabel(aItem.Text);
+                    string id = EldeVioUtil.SanitizeUILabel(Module.HostApplicationServices.GetSelectedItem(aItem.Id));
                     // Text and image follow the host's selection only for these two Ids.
                     if (!string.IsNullOrEmpty(id) && !current.Equals(id)
                         && (aItem.Id.Equals("ID_AnalyseButton") || aItem.Id.Equals("ID_CreateMeshSplit")))
@@ -2384,7 +2384,7 @@ namespace ZalmeVik
                         {
                             if (item != null && !string.IsNullOrEmpty(item.Text))
                             {
-                                if (AirSynUtil.SanitizeUILabel(item.Text).Equals(id))
+                                if (EldeVioUtil.SanitizeUILabel(item.Text).Equals(id))
                                 {
                                     aItem.Text = item.Text;
                                     this.ToggleImageSource(aItem as RibbonComboFollow, item);

@@ -284,8 +284,8 @@ namespace ZalmeVik
         /// </summary>
         public static string GetCustomizedFileName()
         {
-            string mEldeVioStateFilePath = EldeVioManager.GetEldeVioStateFilePath();
-            string moldflowCurrentLang = EldeVioManager.GetCurrentLanguage();
+            string mEldeVioStateFilePath = AirSynManager.GetAirSynStateFilePath();
+            string moldflowCurrentLang = AirSynManager.GetCurrentLanguage();
             if (string.IsNullOrEmpty(moldflowCurrentLang))
             {
                 moldflowCurrentLang = "enu";
