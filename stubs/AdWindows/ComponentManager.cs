@@ -111,6 +111,7 @@ namespace Autodesk.Windows
         private readonly RibbonItemCollection mRecentDocuments = new RibbonItemCollection();
         private readonly RibbonItemCollection mOpenDocuments = new RibbonItemCollection();
 
+        [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Content)]
         public RibbonItemCollection Items { get { return this.mItems; } }
         public RibbonItemCollection RecentDocuments { get { return this.mRecentDocuments; } }
         public RibbonItemCollection OpenDocuments { get { return this.mOpenDocuments; } }

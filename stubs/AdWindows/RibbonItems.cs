@@ -171,6 +171,7 @@ namespace Autodesk.Windows
         private RibbonItem mCurrent;
         private bool mbIsSplit;
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public RibbonItemCollection Items { get { return this.mItems; } }
         public RibbonItem Current { get { return this.mCurrent; } set { this.Set(ref this.mCurrent, value); } }
         public bool IsSplit { get { return this.mbIsSplit; } set { this.Set(ref this.mbIsSplit, value); } }
@@ -196,6 +197,7 @@ namespace Autodesk.Windows
     {
         private RibbonItemCollection mItems = new RibbonItemCollection();
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public RibbonItemCollection Items { get { return this.mItems; } }
         public bool HasItems { get { return this.mItems.Count > 0; } }
 
@@ -222,6 +224,7 @@ namespace Autodesk.Windows
     {
         private RibbonItemCollection mItems = new RibbonItemCollection();
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public RibbonItemCollection Items { get { return this.mItems; } }
 
         public override RibbonItem Clone()
@@ -253,6 +256,7 @@ namespace Autodesk.Windows
     {
         private RibbonItemCollection mItems = new RibbonItemCollection();
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public RibbonItemCollection Items { get { return this.mItems; } }
 
         public override RibbonItem Clone()

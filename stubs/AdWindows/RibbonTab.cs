@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -10,10 +11,49 @@ using System.Windows.Markup;
 namespace Autodesk.Windows
 {
     /// <summary>
+    /// A collection that is told of each item put in (Attach) or taken out (Detach).
+    /// </summary>
+    public abstract class RibbonOwnedCollection<T> : ObservableCollection<T>
+    {
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            this.Attach(item);
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            this.Detach(this[index]);
+            base.SetItem(index, item);
+            this.Attach(item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this.Detach(this[index]);
+            base.RemoveItem(index);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+            {
+                this.Detach(item);
+            }
+
+            base.ClearItems();
+        }
+
+        protected abstract void Attach(T aItem);
+
+        protected abstract void Detach(T aItem);
+    }
+
+    /// <summary>
     /// The tabs of a ribbon. The collection that a RibbonControl owns tells each tab it holds which
     /// ribbon it is on, so that the ribbon's ActiveTab follows the tabs' IsActive.
     /// </summary>
-    public class RibbonTabCollection : ObservableCollection<RibbonTab>
+    public class RibbonTabCollection : RibbonOwnedCollection<RibbonTab>
     {
         private RibbonControl mOwner;
 
@@ -26,36 +66,7 @@ namespace Autodesk.Windows
             this.mOwner = aOwner;
         }
 
-        protected override void InsertItem(int index, RibbonTab item)
-        {
-            base.InsertItem(index, item);
-            this.Attach(item);
-        }
-
-        protected override void SetItem(int index, RibbonTab item)
-        {
-            this.Detach(this[index]);
-            base.SetItem(index, item);
-            this.Attach(item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this.Detach(this[index]);
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (RibbonTab tab in this)
-            {
-                this.Detach(tab);
-            }
-
-            base.ClearItems();
-        }
-
-        private void Attach(RibbonTab aTab)
+        protected override void Attach(RibbonTab aTab)
         {
             if (this.mOwner != null && aTab != null)
             {
@@ -64,7 +75,7 @@ namespace Autodesk.Windows
             }
         }
 
-        private void Detach(RibbonTab aTab)
+        protected override void Detach(RibbonTab aTab)
         {
             if (this.mOwner != null && aTab != null && aTab.mRibbon == this.mOwner)
             {
@@ -77,7 +88,7 @@ namespace Autodesk.Windows
     /// <summary>
     /// The panels of a tab; a panel added here gets that tab as its Tab.
     /// </summary>
-    public class RibbonPanelCollection : ObservableCollection<RibbonPanel>
+    public class RibbonPanelCollection : RibbonOwnedCollection<RibbonPanel>
     {
         private RibbonTab mTab;
 
@@ -90,36 +101,7 @@ namespace Autodesk.Windows
             this.mTab = aTab;
         }
 
-        protected override void InsertItem(int index, RibbonPanel item)
-        {
-            base.InsertItem(index, item);
-            this.Attach(item);
-        }
-
-        protected override void SetItem(int index, RibbonPanel item)
-        {
-            this.Detach(this[index]);
-            base.SetItem(index, item);
-            this.Attach(item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this.Detach(this[index]);
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (RibbonPanel panel in this)
-            {
-                this.Detach(panel);
-            }
-
-            base.ClearItems();
-        }
-
-        private void Attach(RibbonPanel aPanel)
+        protected override void Attach(RibbonPanel aPanel)
         {
             if (this.mTab != null && aPanel != null)
             {
@@ -127,7 +109,7 @@ namespace Autodesk.Windows
             }
         }
 
-        private void Detach(RibbonPanel aPanel)
+        protected override void Detach(RibbonPanel aPanel)
         {
             if (this.mTab != null && aPanel != null && aPanel.Tab == this.mTab)
             {
@@ -141,14 +123,16 @@ namespace Autodesk.Windows
     /// tab the ribbon's ActiveTab or clears it.
     /// </summary>
     [ContentProperty("Panels")]
-    public class RibbonTab
+    public class RibbonTab : INotifyPropertyChanged
     {
         private RibbonPanelCollection mPanels;
         private bool mbIsActive;
+        private string msTitle;
         internal RibbonControl mRibbon;
 
         public event EventHandler Activated;
         public event EventHandler Deactivated;
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public RibbonTab()
         {
@@ -157,12 +141,27 @@ namespace Autodesk.Windows
         }
 
         public string Id { get; set; }
-        public string Title { get; set; }
         public string KeyTip { get; set; }
         public bool IsVisible { get; set; }
         public bool IsContextualTab { get; set; }
         public bool IsMergedContextualTab { get; set; }
+
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public RibbonPanelCollection Panels { get { return this.mPanels; } }
+
+        public string Title
+        {
+            get
+            {
+                return this.msTitle;
+            }
+
+            set
+            {
+                this.msTitle = value;
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Title"));
+            }
+        }
 
         public bool IsActive
         {
@@ -221,6 +220,7 @@ namespace Autodesk.Windows
             RibbonTab copy = (RibbonTab)this.MemberwiseClone();
             copy.Activated = null;
             copy.Deactivated = null;
+            copy.PropertyChanged = null;
             copy.mRibbon = null;
             copy.mPanels = new RibbonPanelCollection(copy);
             foreach (RibbonPanel panel in this.mPanels)
@@ -318,14 +318,32 @@ namespace Autodesk.Windows
     /// The title, key tip and items of a panel.
     /// </summary>
     [ContentProperty("Items")]
-    public class RibbonPanelSource
+    public class RibbonPanelSource : INotifyPropertyChanged
     {
         private RibbonItemCollection mItems = new RibbonItemCollection();
+        private string msTitle;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public string Id { get; set; }
-        public string Title { get; set; }
         public string KeyTip { get; set; }
+
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
         public RibbonItemCollection Items { get { return this.mItems; } }
+
+        public string Title
+        {
+            get
+            {
+                return this.msTitle;
+            }
+
+            set
+            {
+                this.msTitle = value;
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Title"));
+            }
+        }
 
         /// <summary>
         /// Every item of the panel, with the items of row panels in place of the row panels.
@@ -356,6 +374,7 @@ namespace Autodesk.Windows
         public RibbonPanelSource Clone()
         {
             RibbonPanelSource copy = (RibbonPanelSource)this.MemberwiseClone();
+            copy.PropertyChanged = null;
             copy.mItems = new RibbonItemCollection();
             copy.CopyFrom(this);
             return copy;
