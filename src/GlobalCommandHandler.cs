@@ -46,6 +46,9 @@ namespace ZalmeVik
             return bEnabled;
         }
 
+        /// <summary>
+        /// Runs the item's command in the host.
+        /// </summary>
         public void Execute(object parameter)
         {
             RibbonItem item = parameter as RibbonItem;
