@@ -145,13 +145,12 @@ namespace ZalmeVik
         }
 
         /// <summary>
-        /// Makes the entry that the host has picked the combo's current one; labels are compared
-        /// as SanitizeUILabel leaves them, in any case.
+        /// Makes the entry that the host has picked the combo's current one.
         /// </summary>
         private void SelectCurrent(string aId, RibbonCombo aCombo)
         {
-            string selected = EldeVioUtil.SanitizeUILabel(Module.HostApplicationServices.GetSelectedItem(aId)).ToUpper();
-            aCombo.Current = aCombo.Items.FirstOrDefault(item => !string.IsNullOrEmpty(item.Text) && EldeVioUtil.SanitizeUILabel(item.Text).ToUpper() == selected);
+            string selected = Module.HostApplicationServices.GetSelectedItem(aId);
+            aCombo.Current = aCombo.Items.FirstOrDefault(item => !string.IsNullOrEmpty(item.Text) && IsSameLabel(item.Text, selected));
             this.WatchSelection(aCombo);
         }
 
@@ -166,18 +165,26 @@ namespace ZalmeVik
         /// </summary>
         private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RibbonItem item = sender as RibbonItem;
-            RibbonItem current = sender is RibbonCombo ? (sender as RibbonCombo).Current : (sender as RibbonListButton)?.Current;
-            if (e.PropertyName != "Current" || current == null || item.Id == null)
+            if (e.PropertyName != "Current")
             {
                 return;
             }
 
+            RibbonItem item = sender as RibbonItem;
+            RibbonItem current = sender is RibbonCombo ? (sender as RibbonCombo).Current : (sender as RibbonListButton)?.Current;
             IHostApplicationServices host = Module.HostApplicationServices;
-            if (EldeVioUtil.SanitizeUILabel(current.Text).ToUpper() != EldeVioUtil.SanitizeUILabel(host.GetSelectedItem(item.Id)).ToUpper())
+            if (current != null && item.Id != null && !IsSameLabel(current.Text, host.GetSelectedItem(item.Id)))
             {
                 host.SetSelectedItem(item.Id, current.Text);
             }
+        }
+
+        /// <summary>
+        /// Labels match as SanitizeUILabel leaves them, in any case.
+        /// </summary>
+        private static bool IsSameLabel(string aLabel, string aOther)
+        {
+            return EldeVioUtil.SanitizeUILabel(aLabel).ToUpper() == EldeVioUtil.SanitizeUILabel(aOther).ToUpper();
         }
     }
 }
