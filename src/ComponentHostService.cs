@@ -29,8 +29,6 @@ namespace ZalmeVik
         /// <param name="sender">ribbon control</param>
         public void InvokeHelp(object sender)
         {
-            // The help topic is read but only the tooltip path passes it on; the ribbon-item path
-            // sends the item Id as a command instead.
             string HelpTopic = null;
             RibbonItem button = null;
 
@@ -49,37 +47,6 @@ namespace ZalmeVik
                     // fallback below uses the selected sub-item.
                     button = ((RibbonListButton)splitButton).Current;
                 }
-
-                // Without host services nothing is shown, even when a topic was found.
-                if (Module.HostApplicationServices != null)
-                {
-                    bool bHelpCommandSuccess = false;
-                    if (HelpTopic != null)
-                    {
-                        uint nHelpTopic;
-                        {
-                            // A topic that does not parse as an unsigned number is skipped, and
-                            // then the button Id is not tried either, because that branch is an
-                            // else.
-                            if (uint.TryParse(HelpTopic.ToString(), out nHelpTopic))
-                            {
-                                bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(nHelpTopic, true);
-                            }
-                        }
-                    }
-                    else if (button != null)
-                    {
-                        bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(button.Id);
-                    }
-                    // Focus is only moved back when the help command reports success and the host
-                    // window handle is known.
-                    if (bHelpCommandSuccess
-                      && ComponentManager.ApplicationWindow != System.IntPtr.Zero)
-                    {
-                        //Set focus on Application Window to avoid problems with z-order during ObjectArx's help command
-                        SetFocus(ComponentManager.ApplicationWindow);
-                    }
-                }
             }
             else
             {
@@ -88,11 +55,37 @@ namespace ZalmeVik
                 if (button != null)
                 {
                     HelpTopic = button.HelpTopic;
-                    if (Module.HostApplicationServices != null)
+                }
+            }
+
+            // Without host services nothing is shown, even when a topic was found.
+            if (Module.HostApplicationServices != null)
+            {
+                bool bHelpCommandSuccess = false;
+                if (HelpTopic != null)
+                {
+                    uint nHelpTopic;
                     {
-                        // The ribbon item path reports no success, so focus is left where it is.
-                        Module.HostApplicationServices.HandleCommand(button.Id);
+                        // A topic that does not parse as an unsigned number is skipped, and
+                        // then the button Id is not tried either, because that branch is an
+                        // else.
+                        if (uint.TryParse(HelpTopic.ToString(), out nHelpTopic))
+                        {
+                            bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(nHelpTopic, true);
+                        }
                     }
+                }
+                else if (button != null)
+                {
+                    bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(button.Id);
+                }
+                // Focus is only moved back when the help command reports success and the host
+                // window handle is known.
+                if (bHelpCommandSuccess
+                  && ComponentManager.ApplicationWindow != System.IntPtr.Zero)
+                {
+                    //Set focus on Application Window to avoid problems with z-order during ObjectArx's help command
+                    SetFocus(ComponentManager.ApplicationWindow);
                 }
             }
         }

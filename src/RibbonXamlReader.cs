@@ -47,11 +47,9 @@ namespace ZalmeVik
 
 		public static string GetCurrentLanguage()
 		{
-			if (System.Threading.Thread.CurrentThread.CurrentCulture != null)
+			if (System.Threading.Thread.CurrentThread.CurrentUICulture != null)
 			{
-				// Reads CurrentCulture, while SetCurrentLanguage changes CurrentUICulture, so the
-				// value returned here does not follow a SetCurrentLanguage call.
-				return System.Threading.Thread.CurrentThread.CurrentCulture.ThreeLetterWindowsLanguageName.ToLower();
+				return System.Threading.Thread.CurrentThread.CurrentUICulture.ThreeLetterWindowsLanguageName.ToLower();
 			}
 			return null;
 		}

@@ -61,10 +61,13 @@ namespace ZalmeVik.Tests
         [Fact]
         public void CustomizedFileIsNamedPerLanguageBesideTheStateFile()
         {
+            CultureInfo before = Thread.CurrentThread.CurrentUICulture;
+            AirSynManager.GetInstalledLanguages();
             AirSynManager.UIState.Load(@"C:\Users\me\State.xml", "7");
 
-            string expected = @"C:\Users\me\CustomRibbon_" + AirSynManager.GetCurrentLanguage() + ".xml";
-            Assert.Equal(expected, ZalmeVikCustomPersist.GetCustomizedFileName());
+            AirSynManager.SetCurrentLanguage("FRA");
+            Assert.Equal(@"C:\Users\me\CustomRibbon_fra.xml", ZalmeVikCustomPersist.GetCustomizedFileName());
+            Thread.CurrentThread.CurrentUICulture = before;
         }
     }
 }
