@@ -81,6 +81,11 @@ namespace Autodesk.Windows
         public event EventHandler<EventArgs> Opening;
         public event EventHandler<EventArgs> Closing;
 
+        public ApplicationMenu()
+        {
+            this.MenuContent = new MenuContent();
+        }
+
         public MenuContent MenuContent { get; set; }
         public RibbonButton OptionsButton { get { return this.mOptionsButton; } }
         public RibbonButton ExitButton { get { return this.mExitButton; } }

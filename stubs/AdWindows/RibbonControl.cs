@@ -55,8 +55,8 @@ namespace Autodesk.Windows
     }
 
     /// <summary>
-    /// The ribbon. ActiveTab is kept in step with its tabs' IsActive; the control last created is
-    /// ComponentManager.Ribbon.
+    /// The ribbon. ActiveTab is kept in step with its tabs' IsActive; the control last loaded into
+    /// its window is ComponentManager.Ribbon.
     /// </summary>
     public class RibbonControl : Control
     {
@@ -68,7 +68,7 @@ namespace Autodesk.Windows
         public RibbonControl()
         {
             this.mTabs = new RibbonTabCollection(this);
-            ComponentManager.Ribbon = this;
+            this.Loaded += (sender, e) => ComponentManager.Ribbon = this;
         }
 
         public RibbonTabCollection Tabs { get { return this.mTabs; } }
@@ -186,7 +186,9 @@ namespace Autodesk.Windows
             }
             else if (this.mActiveTab == aTab)
             {
+                // The first other visible tab takes over, so the ribbon keeps an active tab.
                 this.mActiveTab = null;
+                this.ActiveTab = this.mTabs.FirstOrDefault(tab => tab != aTab && tab.IsVisible);
             }
         }
 

@@ -1,10 +1,11 @@
-// Stand-in for the host's ribbon library (AdWindows): task dialogs shown as plain message boxes,
+// Stand-in for the host's ribbon library (AdWindows): task dialogs shown as plain windows,
 // the hideable dialog settings that they keep, and the plain windows that the ribbon's users open.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using System.Xml.Linq;
 
 namespace Autodesk.Windows
@@ -81,12 +82,23 @@ namespace Autodesk.Windows
     }
 
     /// <summary>
-    /// A task dialog. The stand-in shows its instruction and content in a message box.
+    /// A task dialog. The stand-in shows its instruction, its content and its buttons in a plain
+    /// window.
     /// </summary>
     public class TaskDialog
     {
         private const int mIdOk = 1;
         private const int mIdCancel = 2;
+
+        // The id that Show returns for each common button, in the order they are shown.
+        private static readonly Dictionary<TaskDialogCommonButtons, int> mCommonButtonIds = new Dictionary<TaskDialogCommonButtons, int>
+        {
+            { TaskDialogCommonButtons.Ok, mIdOk },
+            { TaskDialogCommonButtons.Yes, 6 },
+            { TaskDialogCommonButtons.No, 7 },
+            { TaskDialogCommonButtons.Cancel, mIdCancel },
+        };
+
         private static readonly HideableDialogSettings mHideableDialogSettings = new HideableDialogSettings();
         private readonly List<TaskDialogButton> mButtons = new List<TaskDialogButton>();
 
@@ -109,24 +121,45 @@ namespace Autodesk.Windows
         public static HideableDialogSettings HideableDialogSettingsDictionary { get { return mHideableDialogSettings; } }
 
         /// <summary>
-        /// Shows the dialog and returns the id of the button pressed: Cancel's id when cancelled,
-        /// else the default button, the first own button, or OK's id.
+        /// Shows the dialog with a button for each own button (the first line of its text) and
+        /// each common button, or OK without any, and returns the id of the button pressed;
+        /// closing the window returns Cancel's id.
         /// </summary>
         public int Show(IntPtr aOwner)
         {
+            int result = mIdCancel;
+            Window window = new Window { Title = this.WindowTitle ?? string.Empty, SizeToContent = SizeToContent.WidthAndHeight, MaxWidth = 600 };
+            new WindowInteropHelper(window).Owner = aOwner;
+            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
+            void AddButton(int aId, string aText)
+            {
+                Button button = new Button { Content = aText, IsDefault = aId == this.DefaultButton, Margin = new Thickness(4), Padding = new Thickness(8, 2, 8, 2) };
+                button.Click += (sender, e) => { result = aId; window.Close(); };
+                buttons.Children.Add(button);
+            }
+
+            foreach (TaskDialogButton ownButton in this.mButtons)
+            {
+                AddButton(ownButton.ButtonId, (ownButton.ButtonText ?? string.Empty).Split('\n')[0]);
+            }
+
+            foreach (KeyValuePair<TaskDialogCommonButtons, int> common in mCommonButtonIds.Where(pair => this.CommonButtons.HasFlag(pair.Key)))
+            {
+                AddButton(common.Value, common.Key.ToString());
+            }
+
+            if (buttons.Children.Count == 0)
+            {
+                AddButton(mIdOk, TaskDialogCommonButtons.Ok.ToString());
+            }
+
             string text = string.Join("\n\n", new string[] { this.MainInstruction, this.ContentText }.Where(part => !string.IsNullOrEmpty(part)));
-            bool bCanCancel = this.AllowDialogCancellation || this.CommonButtons.HasFlag(TaskDialogCommonButtons.Cancel);
-            if (MessageBox.Show(text, this.WindowTitle ?? string.Empty, bCanCancel ? MessageBoxButton.OKCancel : MessageBoxButton.OK) == MessageBoxResult.Cancel)
-            {
-                return mIdCancel;
-            }
-
-            if (this.DefaultButton != 0)
-            {
-                return this.DefaultButton;
-            }
-
-            return this.mButtons.Count > 0 ? this.mButtons[0].ButtonId : mIdOk;
+            StackPanel content = new StackPanel { Margin = new Thickness(8) };
+            content.Children.Add(new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(4) });
+            content.Children.Add(buttons);
+            window.Content = content;
+            window.ShowDialog();
+            return result;
         }
 
         public static TaskDialog CreateFromFile(Uri aUri, string aKey)

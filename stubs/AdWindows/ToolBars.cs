@@ -32,7 +32,7 @@ namespace Autodesk.Windows.ToolBars
 
     /// <summary>
     /// The quick access toolbar: it starts with one button for each standard command, and its
-    /// state is the Ids of the items on it.
+    /// state is the Id and visibility of each item on it.
     /// </summary>
     public class QuickAccessToolBar
     {
@@ -56,13 +56,13 @@ namespace Autodesk.Windows.ToolBars
 
         public string SaveState()
         {
-            XElement state = new XElement("Items", this.mItems.Where(item => item.Id != null).Select(item => new XElement("Item", item.Id)));
+            XElement state = new XElement("Items", this.mItems.Where(item => item.Id != null).Select(item => new XElement("Item", new XAttribute("IsVisible", item.IsVisible), item.Id)));
             return state.ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>
         /// Puts back the items that SaveState named, found among the standard commands or on the
-        /// ribbon; an empty state does nothing.
+        /// ribbon, with their visibility; an empty state does nothing.
         /// </summary>
         public void LoadState(string aState)
         {
@@ -83,6 +83,7 @@ namespace Autodesk.Windows.ToolBars
 
                 if (item != null)
                 {
+                    item.IsVisible = (bool?)node.Attribute("IsVisible") ?? true;
                     this.mItems.Add(item);
                 }
             }
