@@ -4,6 +4,8 @@
 using System;
 using System.IO;
 using System.Windows;
+using System.Windows.Interop;
+using Autodesk.Windows;
 
 namespace ZalmeVik.Host
 {
@@ -16,8 +18,8 @@ namespace ZalmeVik.Host
             string stateFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalmeVikHost", "State.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(stateFile));
 
-            // The recent projects are the files named on the command line.
-            HostServices services = new HostServices(args);
+            // The recent projects are the files named on the command line, as full paths.
+            HostServices services = new HostServices(Array.ConvertAll(args, Path.GetFullPath));
             string build = services.GetRevision();
 
             Application application = new Application();
@@ -33,6 +35,11 @@ namespace ZalmeVik.Host
             window.Width = 900;
             window.Height = 200;
             window.Content = ribbon;
+            window.SourceInitialized += (sender, e) => ComponentManager.ApplicationWindow = new WindowInteropHelper(window).Handle;
+
+            // As the native host does, the ribbon is refreshed whenever the thread is idle.
+            ComponentDispatcher.ThreadIdle += (sender, e) => ribbon.UpdateUI(false);
+
             window.Closing += (sender, e) => AirSynManager.SaveState(stateFile, build);
             application.Run(window);
         }
