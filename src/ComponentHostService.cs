@@ -62,18 +62,12 @@ namespace ZalmeVik
             if (Module.HostApplicationServices != null)
             {
                 bool bHelpCommandSuccess = false;
-                if (HelpTopic != null)
+                uint nHelpTopic;
+                // A topic that does not parse as an unsigned number is skipped, and the button Id
+                // is tried instead, as for an item without a topic.
+                if (HelpTopic != null && uint.TryParse(HelpTopic.ToString(), out nHelpTopic))
                 {
-                    uint nHelpTopic;
-                    {
-                        // A topic that does not parse as an unsigned number is skipped, and
-                        // then the button Id is not tried either, because that branch is an
-                        // else.
-                        if (uint.TryParse(HelpTopic.ToString(), out nHelpTopic))
-                        {
-                            bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(nHelpTopic, true);
-                        }
-                    }
+                    bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(nHelpTopic, true);
                 }
                 else if (button != null)
                 {

@@ -635,6 +635,11 @@ namespace ZalmeVik
 
 				// Create a panel by the current source. Only for copying the same ID panel.
 				newPanel = NewPanel(curSelSrcPanel, true);
+				if (newPanel == null)
+				{
+					// No panel could be made, e.g. the tab is full: nothing is added.
+					return;
+				}
 
 				// In order to disable a clone button of a panel, pass false to CloneItemHostFrom() to suppress cloning RibbonItem attributes.
 				bCloneItemAtributes = false;

@@ -411,22 +411,22 @@ namespace ZalmeVik
                 IntPtr ptr = Module.HostApplicationServices.GetWorksheetScreenShot(aIndex);
                 if (ptr != IntPtr.Zero)
                 {
-                    // Each FromHbitmap call creates a separate System.Drawing image from the same
-                    // handle, three in all.
-                    Bitmap bitmap = new Bitmap(System.Drawing.Image
-                                                .FromHbitmap(ptr),
-                                                System.Drawing.Image
-                                                .FromHbitmap(ptr).Width,
-                                                System.Drawing.Image
-                                                .FromHbitmap(ptr).Height);
+                    // One System.Drawing image is taken from the handle and copied; the copy's
+                    // own HBITMAP is deleted once the BitmapSource has copied its pixels.
+                    System.Drawing.Image image = System.Drawing.Image.FromHbitmap(ptr);
+                    Bitmap bitmap = new Bitmap(image, image.Width, image.Height);
+                    image.Dispose();
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    bitmap.Dispose();
 
                     // The image is scaled to aSize by aSize here, unlike GetPreview, which asks
                     // the host for that size.
                     ImageSource iBitmapSource = Imaging.CreateBitmapSourceFromHBitmap(
-                                                                bitmap.GetHbitmap(),
+                                                                hBitmap,
                                                                 IntPtr.Zero,
                                                                 Int32Rect.Empty,
                                                                 BitmapSizeOptions.FromWidthAndHeight(aSize, aSize));
+                    NativeMethods.DeleteObject(hBitmap);
                     if (iBitmapSource != null)
                     {
                         NativeMethods.DeleteObject(ptr);

@@ -250,12 +250,13 @@ namespace ZalmeVik
 				//Try to parse xml file
 				if (objRoot == null)
 				{
-					XmlTextReader reader = new XmlTextReader(sFile);
-					// Clearing the resolver stops the XML reader from fetching external entities
-					// while loading the file.
-					reader.XmlResolver = null;
-					objRoot = XamlReader.Load(reader);
-					reader.Close();
+					using (XmlTextReader reader = new XmlTextReader(sFile))
+					{
+						// Clearing the resolver stops the XML reader from fetching external
+						// entities while loading the file.
+						reader.XmlResolver = null;
+						objRoot = XamlReader.Load(reader);
+					}
 				}
 			}
 			catch (Exception ex)
@@ -335,11 +336,13 @@ namespace ZalmeVik
 						try
 						{
 							// Ping server to make sure that server exists
-							Ping p = new Ping();
-							// Waits up to 2000 ms per server; an unreachable server marks the
-							// entry invalid and it is removed from the recent list.
-							if (p.Send(strServer, 2000).Status != IPStatus.Success)
-								bFileIsValid = false;
+							using (Ping p = new Ping())
+							{
+								// Waits up to 2000 ms per server; an unreachable server marks the
+								// entry invalid and it is removed from the recent list.
+								if (p.Send(strServer, 2000).Status != IPStatus.Success)
+									bFileIsValid = false;
+							}
 						}
 						catch (Exception ex)
 						{

@@ -151,8 +151,8 @@ namespace ZalmeVik
 
 		public static bool IsVaultExplorerInstalled()
 		{
-			// The flag is set even when no ribbon exists yet, so a call made before the ribbon is
-			// created caches false for the rest of the session.
+			// The flag is set only once a ribbon exists, so a call made before the ribbon is
+			// created answers false and the check runs again later.
 			if (!mCheckedIsVaultExplorerInstalled)
 			{
 				// The check is only made once the ribbon exists; the result is cached after the first call.
@@ -167,8 +167,8 @@ namespace ZalmeVik
 					{
 						mIsVaultExplorerInstalled = false;
 					}
+					mCheckedIsVaultExplorerInstalled = true;
 				}
-				mCheckedIsVaultExplorerInstalled = true;
 			}
 			return mIsVaultExplorerInstalled;
 		}
@@ -589,8 +589,8 @@ namespace ZalmeVik
 			}
 			finally
 			{
-				// The mutex object is never disposed; only ownership is released here.
 				mutex.ReleaseMutex();
+				mutex.Dispose();
 			}
 
 		}

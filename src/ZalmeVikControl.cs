@@ -209,7 +209,7 @@ namespace ZalmeVik
 
                 foreach (FileInfo file in files)
                 {
-                    sortedList.Add(file.LastWriteTime, file);
+                    sortedList.Add((file.LastWriteTime, file.FullName), file);
                 }
             }
             catch (Exception ex)
@@ -1819,9 +1819,9 @@ namespace ZalmeVik
             string tag = (string)menuItem.Tag;
             if (tag == "NormalAppearance")
             {
-                // ActiveTab must be non-null; its Id is kept because Load replaces the tab objects
-                // and the tab is found again by Id afterwards.
-                id = this.ActiveTab.Id;
+                // The active tab's Id, if there is one, is kept because Load replaces the tab
+                // objects and the tab is found again by Id afterwards.
+                id = this.ActiveTab?.Id;
                 // aState 1 restores only the ribbon state; the QAT is restored by
                 // ReloadContextualTabs with state 2.
                 this.Load(this.msRibbonFile, false, 1);
@@ -1831,7 +1831,7 @@ namespace ZalmeVik
             }
             else if (tag == "TextOffAppearance")
             {
-                id = this.ActiveTab.Id;
+                id = this.ActiveTab?.Id;
                 this.Load(this.msRibbonFile, false, 1);
                 this.ReloadContextualTabs();
                 this.mRibbonAppearance = ZalmeVikAppearance.TextOff;
@@ -1839,7 +1839,7 @@ namespace ZalmeVik
             }
             else if (tag == "SmallAppearance")
             {
-                id = this.ActiveTab.Id;
+                id = this.ActiveTab?.Id;
                 this.Load(this.msRibbonFile, false, 1);
                 this.ReloadContextualTabs();
                 this.mRibbonAppearance = ZalmeVikAppearance.Small;
@@ -1847,7 +1847,7 @@ namespace ZalmeVik
             }
             else if (tag == "CompactAppearance")
             {
-                id = this.ActiveTab.Id;
+                id = this.ActiveTab?.Id;
                 this.Load(this.msRibbonFile, false, 1);
                 this.ReloadContextualTabs();
                 this.mRibbonAppearance = ZalmeVikAppearance.Compact;
@@ -1857,7 +1857,7 @@ namespace ZalmeVik
             {
                 if (MessageBox.Show(Module.EldeVioStrings["ResetRibbon1"]?.ToString() + "\n" + Module.EldeVioStrings["ResetRibbon2"]?.ToString(), Module.HostApplicationName, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
-                    id = this.ActiveTab.Id;
+                    id = this.ActiveTab?.Id;
                     // reset keeps each tab's visibility and drops QAT items that are not standard
                     // commands before the reload.
                     this.Load(this.msRibbonFile, true, 1);
@@ -2067,9 +2067,8 @@ namespace ZalmeVik
         }
 
         /// <summary>
-        /// The active tab must be non-null. User-added QAT items are processed only when they are
-        /// not on the active tab, so they are not processed twice; standard commands are always
-        /// processed as QAT items.
+        /// User-added QAT items are processed only when they are not on the active tab, if any, so
+        /// they are not processed twice; standard commands are always processed as QAT items.
         /// </summary>
         private void UpdateQATItems(bool aFull)
         {
@@ -2078,7 +2077,7 @@ namespace ZalmeVik
             {
                 if (item.Id != null)
                 {
-                    RibbonItem i = this.ActiveTab.FindItem(item.Id, false);
+                    RibbonItem i = this.ActiveTab != null ? this.ActiveTab.FindItem(item.Id, false) : null;
                     if (i == null)
                     {
                         this.ProcessItem(item, aFull, false);

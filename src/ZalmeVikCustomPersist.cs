@@ -525,7 +525,7 @@ namespace ZalmeVik
                 {
                     foreach (RibbonItem curItem in curPanel.Source.Items)
                     {
-                        if (((ZalmeVikItemHost)curItem).Item.Id.CompareTo(itemId) == 0)
+                        if ((((ZalmeVikItemHost)curItem).Item.Id != null) && (((ZalmeVikItemHost)curItem).Item.Id.CompareTo(itemId) == 0))
                         {
                             sourcePanel = curPanel;
                             sourceTab = curTab;
@@ -650,13 +650,13 @@ namespace ZalmeVik
 
             try
             {
-                // Custom parts are removed first so that importing a file replaces the current
-                // customisations instead of adding to them.
-                DeleteAllCustomizedItems(destTabCollection);
-
                 XmlDocument docCommands = new XmlDocument();
                 docCommands.XmlResolver = null;
                 docCommands.Load(fileName);
+
+                // Custom parts are removed once the file has loaded, so that importing a file
+                // replaces the current customisations instead of adding to them.
+                DeleteAllCustomizedItems(destTabCollection);
 
                 //for import customized ribbon controls
                 XmlNodeList tabNodeList = docCommands.SelectNodes("/" + mCustomFileRootElementName + "/RibbonTab");
@@ -725,11 +725,11 @@ namespace ZalmeVik
 
         /// <summary>
         /// Any panel not found in the original cache counts as customized, including panels of tabs
-        /// the cache lacks.
+        /// the cache lacks. As with tabs, an empty cache treats no panel as customized.
         /// </summary>
         private static bool IsCustomizedlPanel(string tabId, string panelId)
         {
-            if (string.IsNullOrEmpty(panelId) || string.IsNullOrEmpty(tabId))
+            if (string.IsNullOrEmpty(panelId) || string.IsNullOrEmpty(tabId) || mOriginalRibbonTabCache == null || mOriginalRibbonTabCache.Count == 0)
             {
                 return false;
             }
@@ -825,11 +825,11 @@ namespace ZalmeVik
                     }
                     else if (att.Name.Equals(mElementAttFloatingLocationX))
                     {
-                        XY.X = int.Parse(att.Value);
+                        XY.X = double.Parse(att.Value);
                     }
                     else if (att.Name.Equals(mElementAttFloatingLocationY))
                     {
-                        XY.Y = int.Parse(att.Value);
+                        XY.Y = double.Parse(att.Value);
                     }
                     else if (att.Name.Equals(mElementAttIsFloationg))
                     {

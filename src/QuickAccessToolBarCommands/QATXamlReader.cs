@@ -54,11 +54,12 @@ namespace QuickAccessToolBarCommands
 				// Also covers a Baml read that finished without producing a root object.
 				if (inputReuslt == null)
 				{
-					XmlTextReader reader = new XmlTextReader(ZalmeVik.Module.HostQATFilename);
-					// With no resolver, external entities and DTDs in the file are not fetched.
-					reader.XmlResolver = null;
-					inputReuslt = System.Windows.Markup.XamlReader.Load(reader);
-					reader.Close();
+					using (XmlTextReader reader = new XmlTextReader(ZalmeVik.Module.HostQATFilename))
+					{
+						// With no resolver, external entities and DTDs in the file are not fetched.
+						reader.XmlResolver = null;
+						inputReuslt = System.Windows.Markup.XamlReader.Load(reader);
+					}
 				}
 			}
 			catch (Exception ex)
