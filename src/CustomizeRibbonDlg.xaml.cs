@@ -172,8 +172,8 @@ namespace ZalmeVik
 				ZalmeVikCustomPersist.mCustomizedRibbonTabCache.Add(src);
 			}
 
-			// The cache must not be empty when this runs, since FoucsOnTree reads its first entry.
-			mCustomRibbonDlg.FoucsOnTree();
+			// The cache must not be empty when this runs, since FocusOnTree reads its first entry.
+			mCustomRibbonDlg.FocusOnTree();
 		}
 
 		protected override void OnRender(DrawingContext drawContext)
@@ -181,13 +181,13 @@ namespace ZalmeVik
 			base.OnRender(drawContext);
 			// Selection is set again on every render, so the active tab and the first source tab
 			// come back selected each time the window redraws.
-			FoucsOnTree();
+			FocusOnTree();
 		}
 
 		/// <summary>
 		/// Select the active tab in the customized tree, or the first tab if it is not found; select the first tab in the source tree.
 		/// </summary>
-		private void FoucsOnTree()
+		private void FocusOnTree()
 		{
 			// If no tab is active, or the active tab is not in the cache, the first cached tab is
 			// used; an empty cache makes that index throw.
@@ -623,7 +623,7 @@ namespace ZalmeVik
 			ZalmeVikPanel newPanel = null;
 
 			Collection<ZalmeVikItemHost> itemHosts = new Collection<ZalmeVikItemHost>();
-			bool bCloneItemAtributes = true;
+			bool bCloneItemAttributes = true;
 			if (curSelSrcItemHost != null)
 			{
 				itemHosts.Add(curSelSrcItemHost);
@@ -642,14 +642,14 @@ namespace ZalmeVik
 				}
 
 				// In order to disable a clone button of a panel, pass false to CloneItemHostFrom() to suppress cloning RibbonItem attributes.
-				bCloneItemAtributes = false;
+				bCloneItemAttributes = false;
 			}
 
 			bool bContinue = true;
 
 			foreach (ZalmeVikItemHost item in itemHosts)
 			{
-				ZalmeVikItemHost itemHostCloned = item.CloneItemHostFrom(bCloneItemAtributes);
+				ZalmeVikItemHost itemHostCloned = item.CloneItemHostFrom(bCloneItemAttributes);
 
 				if (newPanel != null)
 				{
@@ -1061,12 +1061,12 @@ namespace ZalmeVik
 
 		private ZalmeVikPanel NewPanel( RibbonPanel selSrcPanel, bool bIsCopyPanel = false )
 		{
-			string panelPrerixId = this.mDefaultPanelId;
+			string panelPrefixId = this.mDefaultPanelId;
 
 			if ( bIsCopyPanel)
 			{
 				// Make a prefix ID info to get the prifix ID. 
-				panelPrerixId = selSrcPanel.Tab.Id + ":#" + selSrcPanel.Source.Id + ":#";
+				panelPrefixId = selSrcPanel.Tab.Id + ":#" + selSrcPanel.Source.Id + ":#";
 			}
 
 			object selDestItem = this.CustomizeRibbonDestTree.SelectedItem;
@@ -1081,7 +1081,7 @@ namespace ZalmeVik
 			string strKeyTip;  // For keypress when AutoCAD Main window is under focus
 
 			// ID must be unique, find next available
-			id = this.CreatePanelKeyword("Id", panelPrerixId );
+			id = this.CreatePanelKeyword("Id", panelPrefixId );
 			// Key tips always use the plain "L" prefix, even for copied panels, so the key tip and
 			// the Id are numbered separately.
 			strKeyTip = this.CreatePanelKeyword("KeyTip", this.mDefaultPanelKeyTip);
@@ -1875,9 +1875,9 @@ namespace ZalmeVik
 		}
 
 		/// <summary>
-		/// Set the foucs on the dialog.
+		/// Set the focus on the dialog.
 		/// </summary>
-		public void SetFoucsOnElement(Control ctrl = null)
+		public void SetFocusOnElement(Control ctrl = null)
 		{
 			if (ctrl == null)
 			{ 

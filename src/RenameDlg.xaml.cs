@@ -82,17 +82,17 @@ namespace ZalmeVik
             // panel does not depend on them.
             Resources = Module.EldeVioStrings;
             // set the focus on textbox
-            TextBox fousedBox = TabNameTextBox;
+            TextBox focusedBox = TabNameTextBox;
             // Focus goes to the tab name when it is visible, otherwise to the panel name.
             if (TabNameTextBox.Visibility == Visibility.Collapsed)
-                fousedBox = PanelNameTextBox;
+                focusedBox = PanelNameTextBox;
 
             // Focus is deferred to Background priority so it applies after the window has been
             // laid out and shown; a direct call during construction would not stick.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
-                   (Action)(() => {Keyboard.Focus(fousedBox); }));
+                   (Action)(() => {Keyboard.Focus(focusedBox); }));
             // select all text for editing
-            fousedBox.SelectAll();
+            focusedBox.SelectAll();
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace ZalmeVik
         {
             CustomizeRibbonDlg customizeDlg = Owner as CustomizeRibbonDlg;
             if (customizeDlg != null)
-                customizeDlg.SetFoucsOnElement(null);
+                customizeDlg.SetFocusOnElement(null);
         }
     }
 }

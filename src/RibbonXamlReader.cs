@@ -93,8 +93,8 @@ namespace ZalmeVik
 					// Get the appropriate locale number for the current langCode
 					string langCode = System.IO.Path.GetFileName(dirName).ToLower();
 					int localeId = 0;
-					bool isSuppported = mSupportedLanguages.TryGetValue(langCode, out localeId);
-					if (!isSuppported) continue;
+					bool isSupported = mSupportedLanguages.TryGetValue(langCode, out localeId);
+					if (!isSupported) continue;
 						
 					CultureInfo culture = System.Globalization.CultureInfo.GetCultureInfo(localeId);
 					installedLangs.Add(culture);
@@ -393,7 +393,7 @@ namespace ZalmeVik
 
 		public static string GetAirSynStateFilePath()
 		{
-			String sAirsynilePath = "";
+			String sAirSynStateFilePath = "";
 			// Returns the folder of the state file with its trailing backslash, e.g. "C:\a\s.xml"
 			// gives "C:\a\"; returns "" when no path is known or it has no backslash after the
 			// first character.
@@ -402,10 +402,10 @@ namespace ZalmeVik
 				int fnPos = AirSynManager.UIState.msFile.LastIndexOf('\\');
 				if (fnPos > 0)
 				{
-					sAirsynilePath = AirSynManager.UIState.msFile.Substring(0, fnPos + 1);
+					sAirSynStateFilePath = AirSynManager.UIState.msFile.Substring(0, fnPos + 1);
 				}
 			}
-			return sAirsynilePath;
+			return sAirSynStateFilePath;
 		}
 	}
 

@@ -309,7 +309,7 @@ namespace ZalmeVik
                         if (ribbonItem is RibbonRowPanel)
                         {
                             RibbonRowPanel rowPanel = ribbonItem as RibbonRowPanel;
-                            this.FindItems2(id, items, rowPanel.Items);
+                            this.FindItemsInRowPanel(id, items, rowPanel.Items);
                         }
                         else
                         {
@@ -325,14 +325,14 @@ namespace ZalmeVik
             return items;
         }
 
-        private void FindItems2(string id, RibbonItemCollection retCollection, RibbonItemCollection searchCollection)
+        private void FindItemsInRowPanel(string id, RibbonItemCollection retCollection, RibbonItemCollection searchCollection)
         {
             foreach (RibbonItem ribbonItem in searchCollection)
             {
                 if (ribbonItem is RibbonRowPanel)
                 {
                     RibbonRowPanel rowPanel = ribbonItem as RibbonRowPanel;
-                    this.FindItems2(id, retCollection, rowPanel.Items);
+                    this.FindItemsInRowPanel(id, retCollection, rowPanel.Items);
                 }
                 else
                 {
@@ -692,22 +692,22 @@ namespace ZalmeVik
                 try
                 {
                     // Load object from Baml, which will load faster
-                    Baml2006Reader s = new Baml2006Reader(Application.GetResourceStream(new Uri(sFile, UriKind.RelativeOrAbsolute)).Stream);
-                    XamlObjectWriter writer = new XamlObjectWriter(s.SchemaContext);
+                    Baml2006Reader bamlReader = new Baml2006Reader(Application.GetResourceStream(new Uri(sFile, UriKind.RelativeOrAbsolute)).Stream);
+                    XamlObjectWriter writer = new XamlObjectWriter(bamlReader.SchemaContext);
                     // Each node is written on its own so a node that fails to write is skipped and
                     // the rest of the tree is still built.
-                    while (s.Read())
+                    while (bamlReader.Read())
                     {
                         try
                         {
-                            writer.WriteNode(s);
+                            writer.WriteNode(bamlReader);
                         }
                         catch (Exception)
                         {
                         }
                     }
 
-                    s.Close();
+                    bamlReader.Close();
                     writer.Close();
                     xaml = writer.Result;
                 }
@@ -1082,12 +1082,12 @@ namespace ZalmeVik
 
                         // An Id that is not yet among the tabs still counts for visibility but
                         // cannot be moved or activated.
-                        RibbonTab reibbonTab = this.FindTab(node.InnerText);
-                        if (reibbonTab != null)
+                        RibbonTab ribbonTab = this.FindTab(node.InnerText);
+                        if (ribbonTab != null)
                         {
                             if (bCondition)
                             {
-                                activateAndMoveToFrontTabs.Add(reibbonTab);
+                                activateAndMoveToFrontTabs.Add(ribbonTab);
                             }
                         }
                     }
@@ -1749,20 +1749,20 @@ namespace ZalmeVik
                         customFloatingFrame.Tag = e.Panel;
                     }
 
-                    customFloatingFrame = (MenuItem)Module.AirSynResourcesI18n["RunGarbageCollector"];
-                    if (customFloatingFrame != null && e.ContextMenu.Items.IndexOf(customFloatingFrame) < 0)
+                    MenuItem runGarbageCollector = (MenuItem)Module.AirSynResourcesI18n["RunGarbageCollector"];
+                    if (runGarbageCollector != null && e.ContextMenu.Items.IndexOf(runGarbageCollector) < 0)
                     {
-                        ContextMenu parent = customFloatingFrame.Parent as ContextMenu;
+                        ContextMenu parent = runGarbageCollector.Parent as ContextMenu;
                         if (parent != null)
                         {
-                            parent.Items.Remove(customFloatingFrame);
+                            parent.Items.Remove(runGarbageCollector);
                         }
                         else
                         {
-                            customFloatingFrame.Click += new RoutedEventHandler(this.RunGarbageCollectorMenuItem_Click);
+                            runGarbageCollector.Click += new RoutedEventHandler(this.RunGarbageCollectorMenuItem_Click);
                         }
 
-                        e.ContextMenu.Items.Add(customFloatingFrame);
+                        e.ContextMenu.Items.Add(runGarbageCollector);
                     }
                 }
                 else if (e.Target == RibbonContextMenuTarget.Panel || e.Target == RibbonContextMenuTarget.Item)
@@ -2113,11 +2113,11 @@ namespace ZalmeVik
                             // This is to fix a bug with that contextual tab,
                             // it will update the value of the Contours spinner
                             // at 3 right after creating of a transformed part.
-                            RibbonItemCollection item = this.FindItems("ID_FiberSelection");
+                            RibbonItemCollection items = this.FindItems("ID_FiberSelection");
                             // Resets the spinner only when exactly one item with that Id exists.
-                            if (item.Count == 1)
+                            if (items.Count == 1)
                             {
-                                RibbonSliderEx spinner = item[0] as RibbonSliderEx;
+                                RibbonSliderEx spinner = items[0] as RibbonSliderEx;
                                 if (spinner != null)
                                 {
                                     // Assume 2 is the Adviser default.

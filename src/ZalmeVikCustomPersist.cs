@@ -34,7 +34,7 @@ namespace ZalmeVik
         private const string mElementAttFloatingOrientation = "FloatingOrientation";
         private const string mElementAttFloatingLocationX = "FloatingLocationX";
         private const string mElementAttFloatingLocationY = "FloatingLocationY";
-        private const string mElementAttIsFloationg = "IsFloating";
+        private const string mElementAttIsFloating = "IsFloating";
         #endregion
 
         #region Ribbon Item
@@ -111,7 +111,7 @@ namespace ZalmeVik
 
                         originalTab = FindTab(originalTabCollectionCache, curTab.Id);
 
-                        // A tab absent from the original cache is a user-added tab and becomes an
+                        // A tab absent from the original cache is a user-added tab and becomes a
                         // ZalmeVikTab, which export writes out with all its panels.
                         if (originalTabCollectionCache == null || originalTab != null)
                         {
@@ -140,7 +140,7 @@ namespace ZalmeVik
                             originalPanel = FindPanel(originalTab, curPanel.Source.Id);
 
                             // A panel counts as added when its tab or the panel itself is missing
-                            // from the original cache. It becomes an ZalmeVikPanel so that export
+                            // from the original cache. It becomes a ZalmeVikPanel so that export
                             // can find it by type.
                             if (originalTabCollectionCache != null && (originalTab == null || originalPanel == null))
                             {
@@ -177,9 +177,9 @@ namespace ZalmeVik
                             TraverseRibbonItems(curPanel.Source.Items, newItems, bIsCustomized);
 
                             newPanelSource.Items.Clear();
-                            foreach (RibbonItem af in newItems)
+                            foreach (RibbonItem newItem in newItems)
                             {
-                                newPanelSource.Items.Add(af);
+                                newPanelSource.Items.Add(newItem);
                             }
 
                             panelListForSortAndRemoveDuplicatePanel.Add(newPanel);
@@ -188,9 +188,9 @@ namespace ZalmeVik
                         // The panels are rebuilt from the list so that the cached tab holds only
                         // the wrapped copies and no panels carried over by Clone or CopyFrom.
                         cacheTab.Panels.Clear();
-                        foreach (RibbonPanel pl in panelListForSortAndRemoveDuplicatePanel)
+                        foreach (RibbonPanel panel in panelListForSortAndRemoveDuplicatePanel)
                         {
-                            cacheTab.Panels.Add(pl);
+                            cacheTab.Panels.Add(panel);
                         }
 
                         tabCollectionCache.Add(cacheTab);
@@ -198,9 +198,9 @@ namespace ZalmeVik
 
                 }
             }
-            catch (Exception trase)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(trase.Message);
+                System.Console.WriteLine(ex.Message);
             }
         }
 
@@ -284,13 +284,13 @@ namespace ZalmeVik
         /// </summary>
         public static string GetCustomizedFileName()
         {
-            string mEldeVioStateFilePath = AirSynManager.GetAirSynStateFilePath();
+            string sEldeVioStateFilePath = AirSynManager.GetAirSynStateFilePath();
             string moldflowCurrentLang = AirSynManager.GetCurrentLanguage();
             if (string.IsNullOrEmpty(moldflowCurrentLang))
             {
                 moldflowCurrentLang = "enu";
             }
-            return mEldeVioStateFilePath + "CustomRibbon_" + moldflowCurrentLang + ".xml";
+            return sEldeVioStateFilePath + "CustomRibbon_" + moldflowCurrentLang + ".xml";
         }
 
         public static void ExportCustomizeFile(string fileName, string productName, RibbonTabCollection srcTabCollection)
@@ -355,9 +355,9 @@ namespace ZalmeVik
 
                 documentCommands.Save(fileName);
             }
-            catch (Exception trace)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(trace.Message);
+                System.Console.WriteLine(ex.Message);
             }
         }
 
@@ -380,7 +380,7 @@ namespace ZalmeVik
 
             if (bExportSubItem)
             {
-                // This cast assumes every panel in a custom tab is an ZalmeVikPanel, which
+                // This cast assumes every panel in a custom tab is a ZalmeVikPanel, which
                 // LoadRibbonTabsCache ensures for tabs it built.
                 foreach (ZalmeVikPanel curCustomPanel in tab.Panels)
                 {
@@ -416,7 +416,7 @@ namespace ZalmeVik
             XmlAttribute attrFloatingOrder = xDoc.CreateAttribute(mElementAttFloatingOrder);
             attrFloatingOrder.Value = panel.FloatingOrder.ToString();
 
-            XmlAttribute attrIsFloating = xDoc.CreateAttribute(mElementAttIsFloationg);
+            XmlAttribute attrIsFloating = xDoc.CreateAttribute(mElementAttIsFloating);
             attrIsFloating.Value = panel.IsFloating.ToString();
 
             XmlAttribute attrFloatingLocationX = xDoc.CreateAttribute(mElementAttFloatingLocationX);
@@ -515,7 +515,7 @@ namespace ZalmeVik
 
         /// <summary>
         /// This searches the original cache only and leaves both refs unchanged when nothing
-        /// matches. Every cached item must be an ZalmeVikItemHost or the cast throws.
+        /// matches. Every cached item must be a ZalmeVikItemHost or the cast throws.
         /// </summary>
         private static void FindItemById(ref RibbonTab sourceTab, ref RibbonPanel sourcePanel, string itemId)
         {
@@ -605,9 +605,9 @@ namespace ZalmeVik
                     }
                 }
             }
-            catch (Exception trace)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(trace.Message);
+                System.Console.WriteLine(ex.Message);
             }
             return false;
         }
@@ -630,7 +630,7 @@ namespace ZalmeVik
 
                 for (int jj = curTab.Panels.Count - 1; jj >= 0; jj--)
                 {
-                    if (IsCustomizedlPanel(curTab.Id, curTab.Panels[jj].Source.Id))
+                    if (IsCustomizedPanel(curTab.Id, curTab.Panels[jj].Source.Id))
                     {
                         curTab.Panels.RemoveAt(jj);
                         continue;
@@ -688,7 +688,7 @@ namespace ZalmeVik
                             // removed, and built-in panels are left alone.
                             for (int ii = originalTab.Panels.Count - 1; ii >= 0; ii--)
                             {
-                                bool isCustomizedPanel = IsCustomizedlPanel(originalTab.Id, originalTab.Panels[ii].Source.Id);
+                                bool isCustomizedPanel = IsCustomizedPanel(originalTab.Id, originalTab.Panels[ii].Source.Id);
                                 RibbonPanel curPanel = FindPanel(parsedTab, originalTab.Panels[ii].Source.Id);
 
                                 if (isCustomizedPanel && curPanel == null)
@@ -717,9 +717,9 @@ namespace ZalmeVik
                     }
                 }
             }
-            catch (Exception trace)
+            catch (Exception ex)
             {
-                System.Console.WriteLine(trace.Message);
+                System.Console.WriteLine(ex.Message);
             }
         }
 
@@ -727,7 +727,7 @@ namespace ZalmeVik
         /// Any panel not found in the original cache counts as customized, including panels of tabs
         /// the cache lacks. As with tabs, an empty cache treats no panel as customized.
         /// </summary>
-        private static bool IsCustomizedlPanel(string tabId, string panelId)
+        private static bool IsCustomizedPanel(string tabId, string panelId)
         {
             if (string.IsNullOrEmpty(panelId) || string.IsNullOrEmpty(tabId) || mOriginalRibbonTabCache == null || mOriginalRibbonTabCache.Count == 0)
             {
@@ -748,7 +748,7 @@ namespace ZalmeVik
             RibbonTab newTab = null;
 
             // Auto-import builds plain AdWindows objects for display, while manual import builds
-            // Ixbe types that can be edited and exported again.
+            // ZalmeVik types that can be edited and exported again.
             if (bAutoImport)
             {
                 newTab = new RibbonTab();
@@ -831,14 +831,14 @@ namespace ZalmeVik
                     {
                         XY.Y = double.Parse(att.Value);
                     }
-                    else if (att.Name.Equals(mElementAttIsFloationg))
+                    else if (att.Name.Equals(mElementAttIsFloating))
                     {
                         newPanel.IsFloating = bool.Parse(att.Value);
                     }
                 }
-                catch (Exception trace)
+                catch (Exception ex)
                 {
-                    System.Console.WriteLine(trace.Message);
+                    System.Console.WriteLine(ex.Message);
                 }
             }
             // Missing X or Y values default to 0.
@@ -1104,7 +1104,7 @@ namespace ZalmeVik
 
                 foreach (RibbonPanel curPanel in curTab.Panels)
                 {
-                    if (IsCustomizedlPanel(curTab.Id, curPanel.Source.Id))
+                    if (IsCustomizedPanel(curTab.Id, curPanel.Source.Id))
                     {
                         curPanel.IsVisible = bShow;
                     }

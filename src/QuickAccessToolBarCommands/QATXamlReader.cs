@@ -15,7 +15,7 @@ namespace QuickAccessToolBarCommands
 	{
 		public static Autodesk.Windows.RibbonItemCollection LoadQATItems()
 		{
-			Object inputReuslt = null;
+			Object inputResult = null;
 
 			try
 			{
@@ -44,7 +44,7 @@ namespace QuickAccessToolBarCommands
 					xReader.Close();
 					writer.Close();
 
-					inputReuslt = writer.Result;
+					inputResult = writer.Result;
 				}
 				catch (Exception)
 				{
@@ -52,13 +52,13 @@ namespace QuickAccessToolBarCommands
 				}
 
 				// Also covers a Baml read that finished without producing a root object.
-				if (inputReuslt == null)
+				if (inputResult == null)
 				{
 					using (XmlTextReader reader = new XmlTextReader(ZalmeVik.Module.HostQATFilename))
 					{
 						// With no resolver, external entities and DTDs in the file are not fetched.
 						reader.XmlResolver = null;
-						inputReuslt = System.Windows.Markup.XamlReader.Load(reader);
+						inputResult = System.Windows.Markup.XamlReader.Load(reader);
 					}
 				}
 			}
@@ -68,11 +68,11 @@ namespace QuickAccessToolBarCommands
 				return null;
 			}
 
-			RibbonItemCollection collection = inputReuslt as Autodesk.Windows.RibbonItemCollection;
+			RibbonItemCollection collection = inputResult as Autodesk.Windows.RibbonItemCollection;
 			if (collection == null)
 			{
 				// Try a resource dictionary
-				ResourceDictionary dictionary = inputReuslt as System.Windows.ResourceDictionary;
+				ResourceDictionary dictionary = inputResult as System.Windows.ResourceDictionary;
 				if (dictionary != null)
 				{
 					// Keys are tried in order and the first that holds a RibbonItemCollection
