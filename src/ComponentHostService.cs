@@ -45,7 +45,7 @@ namespace ZalmeVik
                 {
                     // The split button's Current item replaces the split button itself, so the Id
                     // fallback below uses the selected sub-item.
-                    button = ((RibbonListButton)splitButton).Current;
+                    button = splitButton.Current;
                 }
             }
             else
@@ -65,7 +65,7 @@ namespace ZalmeVik
                 uint nHelpTopic;
                 // A topic that does not parse as an unsigned number is skipped, and the button Id
                 // is tried instead, as for an item without a topic.
-                if (HelpTopic != null && uint.TryParse(HelpTopic.ToString(), out nHelpTopic))
+                if (HelpTopic != null && uint.TryParse(HelpTopic, out nHelpTopic))
                 {
                     bHelpCommandSuccess = Module.HostApplicationServices.HelpCommand(nHelpTopic, true);
                 }

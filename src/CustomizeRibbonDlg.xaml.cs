@@ -293,7 +293,7 @@ namespace ZalmeVik
 
 			if (saveFileDialog.ShowDialog() == true)
 			{
-				ZalmeVikCustomPersist.ExportCustomizeFile(saveFileDialog.FileName.ToString(), EldeVioUtil.GetProductName(), ZalmeVikCustomPersist.mCustomizedRibbonTabCache);
+				ZalmeVikCustomPersist.ExportCustomizeFile(saveFileDialog.FileName, EldeVioUtil.GetProductName(), ZalmeVikCustomPersist.mCustomizedRibbonTabCache);
 			}
 		}
 
@@ -1588,7 +1588,7 @@ namespace ZalmeVik
 			}
 
 			// Identical items can only be added once in the same/same series panel.
-			if( ZalmeVikCustomPersist.FindZalmeVikItemHost( selPanelDest, ( selResDesignItemHost as ZalmeVikItemHost ).Item.Id ) != null)
+			if( ZalmeVikCustomPersist.FindZalmeVikItemHost( selPanelDest, selResDesignItemHost.Item.Id ) != null)
 			{
 				return false;
 			}

@@ -350,7 +350,6 @@ namespace ZalmeVik
             BmpBitmapEncoder iEncoder = new BmpBitmapEncoder();
             BitmapFrame iFrame = BitmapFrame.Create(aImage as BitmapSource);
             iEncoder.Frames.Add(iFrame);
-            using (MemoryStream iStream = new MemoryStream())
             using (FileStream iFileStream = File.Create(@"c:\out_" + aTag + ".bmp"))
             {
                 iEncoder.Save(iFileStream);

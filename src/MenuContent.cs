@@ -120,9 +120,8 @@ namespace ZalmeVik
 				if (node != null)
 					ComponentManager.ApplicationMenu.LoadState(node.InnerXml);
 			}
-			catch (System.Exception ex)
+			catch (System.Exception)
 			{
-				Exception inner = ex.InnerException;
 			}
 			mbMenuStateLoaded = true;
 		}
@@ -162,8 +161,7 @@ namespace ZalmeVik
 
 			appMenu.MenuContent = mbShowDefaultMenuContent ? mDefaultMenuContent : mMenuContent;
 			appMenu.OptionsButton.Text = (string)Module.EldeVioStrings["ApplicationMenuOptionsButtonText"];
-			string tmpString = string.Format((string)Module.EldeVioStrings["ApplicationMenuExitButtonText"], Module.HostApplicationNameShort);
-			appMenu.ExitButton.Text = tmpString;
+			appMenu.ExitButton.Text = string.Format((string)Module.EldeVioStrings["ApplicationMenuExitButtonText"], Module.HostApplicationNameShort);
 
 			appMenu.IsSearchEnabled = mbIsSearchEnabled;
 
@@ -234,7 +232,7 @@ namespace ZalmeVik
 							// abandon the whole menu.
 							writer.WriteNode(bamlReader);
 						}
-						catch (Exception ex)
+						catch (Exception)
 						{
 							//Ignore exceptions in writer, this happens with some xaml xml nodes
 						}
@@ -243,7 +241,7 @@ namespace ZalmeVik
 					writer.Close();
 					objRoot = writer.Result;
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					//If exception, this is not a valid baml file, ignore it
 				}
@@ -344,7 +342,7 @@ namespace ZalmeVik
 									bFileIsValid = false;
 							}
 						}
-						catch (Exception ex)
+						catch (Exception)
 						{
 							bFileIsValid = false;
 						}

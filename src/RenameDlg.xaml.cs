@@ -36,7 +36,7 @@ namespace ZalmeVik
                 {
                     // Only the first panel of the new tab is taken; the loop exists just to read
                     // one element from the Panels collection.
-                    foreach (ZalmeVikPanel panel in (renameObj as ZalmeVikTab).Panels)
+                    foreach (ZalmeVikPanel panel in mRenamedTab.Panels)
                     {
                         mRenamedPanel = panel;
                         break;

@@ -42,7 +42,7 @@ namespace ZalmeVik
             button = new TaskDialogButton { ButtonId = AppendSheetsButtonId, ButtonText = "Append sheets\nThe sheets in the selected file will be added to the sheets in the list." };
             taskDialog.Buttons.Add(button);
 
-            ShowResult((int)taskDialog.Show(owner));
+            ShowResult(taskDialog.Show(owner));
         }
 
         // This example uses a resource dictionary to create the task dialog.
@@ -63,7 +63,7 @@ namespace ZalmeVik
             // resource for it to fire.
             taskDialog.Callback = new TaskDialogCallback(TaskDialogCallback);
 
-            ShowResult((int)taskDialog.Show(owner));
+            ShowResult(taskDialog.Show(owner));
         }
 
         public static void ShowHideableDialog1(IntPtr owner)
@@ -72,8 +72,7 @@ namespace ZalmeVik
                 new Uri("/ZalmeVik;component/Resources/i18n/enu/TaskDialogs.xaml", UriKind.RelativeOrAbsolute),
                 "OpenHatchBoundary");
 
-            int result = taskDialog.Show(owner);
-            ShowResult(result);
+            ShowResult(taskDialog.Show(owner));
         }
 
         public static void ShowHideableDialog2(IntPtr owner)
@@ -82,7 +81,7 @@ namespace ZalmeVik
                 new Uri("/ZalmeVik;component/Resources/i18n/enu/TaskDialogs.xaml", UriKind.RelativeOrAbsolute),
                 "UnsavedChanges");
 
-            ShowResult((int)taskDialog.Show(owner));
+            ShowResult(taskDialog.Show(owner));
         }
 
         public static void ShowHideableDialog3(IntPtr owner)
@@ -94,7 +93,7 @@ namespace ZalmeVik
                 new Uri("/ZalmeVik;component/Resources/i18n/enu/TaskDialogs.xaml", UriKind.RelativeOrAbsolute),
                 "MissingColorBook", si18nTerms);
 
-            ShowResult((int)taskDialog.Show(owner));
+            ShowResult(taskDialog.Show(owner));
         }
 
         /// <summary>

@@ -1213,7 +1213,7 @@ namespace ZalmeVik
                 }
             }
 
-            return (string)xmlDoc.InnerXml.Clone();
+            return xmlDoc.InnerXml;
         }
 
         /// <summary>
@@ -2011,7 +2011,7 @@ namespace ZalmeVik
             GC.Collect();
             GC.WaitForPendingFinalizers();
             GC.Collect();
-            EldeVioUtil.ShowMessage(string.Format("Garbage collection is completed successfully."), "Garbage Collector");
+            EldeVioUtil.ShowMessage("Garbage collection is completed successfully.", "Garbage Collector");
         }
 
         #region IRibbonControlHostWindow Members
@@ -2275,7 +2275,7 @@ namespace ZalmeVik
                             for (int i = 0; i < Math.Min(partNames.Count, 10); i++)
                             {
                                 RibbonSplitButton button = new RibbonSplitButton();
-                                button.Id = (string)cmdIds[i];
+                                button.Id = cmdIds[i];
                                 button.Text = partNames[i];
                                 filesWithoutIcons.Add(i);
                                 ppw.Items.Add(button);
@@ -2314,7 +2314,7 @@ namespace ZalmeVik
                             for (int i = 0; i < Math.Min(fileNames.Count, 10); i++)
                             {
                                 OpenDocumentItem button = new OpenDocumentItem();
-                                button.Id = (string)cmdIds[i];
+                                button.Id = cmdIds[i];
                                 button.Text = (i + 1).ToString() + " - " + fileNames[i];
                                 button.FullName = button.Text;
                                 button.OpenDocumentIndex = i;
@@ -2386,7 +2386,7 @@ namespace ZalmeVik
                                 if (EldeVioUtil.SanitizeUILabel(item.Text).Equals(id))
                                 {
                                     aItem.Text = item.Text;
-                                    this.ToggleImageSource(aItem as RibbonComboFollow, item);
+                                    this.ToggleImageSource(follow, item);
                                     break;
                                 }
                             }
@@ -2686,7 +2686,6 @@ namespace ZalmeVik
         /// </summary>
         public void Repaint()
         {
-            Size sz = new Size(this.ActualWidth, this.ActualHeight);
             PresentationSource src = PresentationSource.FromVisual(this);
             IntPtr hwnd = (src as HwndSource).Handle;
             // wParam 2 is SIZE_MAXIMIZED in Win32.

@@ -480,12 +480,7 @@ namespace ZalmeVik
 
             // The lookup runs against mEldeVioControl.Tabs, so mEldeVioControl must be set
             // before any copied-panel check or this throws.
-            RibbonPanel sourcePanel = FindPanelById(idList[0] as string, idList[1] as string);
-            if (sourcePanel != null)
-            {
-                return sourcePanel;
-            }
-            return null;
+            return FindPanelById(idList[0] as string, idList[1] as string);
         }
         /// <summary>
         /// 获取mEldeVioControl.Tabs进行遍历
