@@ -391,7 +391,7 @@ namespace ZalmeVik
 
 				// At most ten worksheets are listed, matching the ten entries in the
 				// activate-sheet command id array.
-				for (int i = 0; i < Math.Min(openDocumentNames.Count, 10); i++)
+				for (int i = 0; i < Math.Min(openDocumentNames.Count, mActivateSheetCommandIds.Length); i++)
 				{
 					OpenDocumentItem openDocument = new OpenDocumentItem();
 					openDocument.Text = (i + 1).ToString() + " - " + openDocumentNames[i];

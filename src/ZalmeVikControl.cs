@@ -168,7 +168,7 @@ namespace ZalmeVik
 
         public void SetRibbonAppearance(int aMode)
         {
-            if (aMode >= 0 && aMode <= 3)
+            if (aMode >= 0 && aMode <= (int)ZalmeVikAppearance.Compact)
             {
                 this.mRibbonAppearance = (ZalmeVikAppearance)aMode;
             }
@@ -2272,7 +2272,7 @@ namespace ZalmeVik
                             ppw.Items.Clear();
                             // At most 10 entries, one for each available command Id; the menu is
                             // rebuilt only while closed and enabled only with more than one part.
-                            for (int i = 0; i < Math.Min(partNames.Count, 10); i++)
+                            for (int i = 0; i < Math.Min(partNames.Count, cmdIds.Length); i++)
                             {
                                 RibbonSplitButton button = new RibbonSplitButton();
                                 button.Id = cmdIds[i];
@@ -2311,7 +2311,7 @@ namespace ZalmeVik
                             // At most 10 worksheets are listed, each bound to a command Id by
                             // position, with a 1-based number before the name, e.g. "1 - name".
                             // Icons are cached by file name, so only uncached files are requested.
-                            for (int i = 0; i < Math.Min(fileNames.Count, 10); i++)
+                            for (int i = 0; i < Math.Min(fileNames.Count, cmdIds.Length); i++)
                             {
                                 OpenDocumentItem button = new OpenDocumentItem();
                                 button.Id = cmdIds[i];
@@ -2723,6 +2723,6 @@ namespace ZalmeVik
 
         // Revision number to use with registry;
         // Notice how Vault 11.0 is a CY2018 product.
-        private static string mVaultRevision = "31"; // mVaultRevision = CY(Version - 2010) 
+        private static string mVaultRevision = VaultVersion.mValue; // mVaultRevision = CY(Version - 2010) 
     }
 }
