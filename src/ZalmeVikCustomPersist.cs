@@ -125,7 +125,7 @@ namespace ZalmeVik
                             cacheTab.Id = curTab.Id;
                         }
 
-                        RibbonPanelCollection panelListForSortAndRemoveDuplicatePanel = new RibbonPanelCollection();
+                        RibbonPanelCollection newPanels = new RibbonPanelCollection();
 
                         foreach (RibbonPanel curPanel in curTab.Panels)
                         {
@@ -182,13 +182,13 @@ namespace ZalmeVik
                                 newPanelSource.Items.Add(newItem);
                             }
 
-                            panelListForSortAndRemoveDuplicatePanel.Add(newPanel);
+                            newPanels.Add(newPanel);
                         }
 
                         // The panels are rebuilt from the list so that the cached tab holds only
                         // the wrapped copies and no panels carried over by Clone or CopyFrom.
                         cacheTab.Panels.Clear();
-                        foreach (RibbonPanel panel in panelListForSortAndRemoveDuplicatePanel)
+                        foreach (RibbonPanel panel in newPanels)
                         {
                             cacheTab.Panels.Add(panel);
                         }
